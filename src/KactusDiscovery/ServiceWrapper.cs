@@ -1,0 +1,16 @@
+using System.ServiceModel;
+
+namespace KactusDiscovery
+{
+    // Opens a channel of contract T to the application server at net.tcp://server:port/.
+    public class ServiceWrapper<T>
+    {
+        public T Channel { get; private set; }
+
+        public ServiceWrapper(string server, string port)
+        {
+            ChannelFactory<T> factory = new ChannelFactory<T>(new NetTcpBinding(SecurityMode.None), new EndpointAddress("net.tcp://" + server + ":" + port + "/"));
+            Channel = factory.CreateChannel();
+        }
+    }
+}
