@@ -162,7 +162,7 @@ namespace KSoCnplaWCF
         public void ProvideFault(Exception error, MessageVersion version, ref Message fault)
         {
             fault = Message.CreateMessage(version, MessageFault.CreateFault(new FaultCode("Sender"), error.Message), "http://www.w3.org/2005/08/addressing/soap/fault");
-            fault.Headers.RelatesTo = OperationContext.Current.IncomingMessageHeaders.MessageId;
+            fault.Headers.RelatesTo = OperationContext.Current?.IncomingMessageHeaders.MessageId;
         }
     }
 
