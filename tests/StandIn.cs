@@ -12,7 +12,7 @@ namespace KSoCnplaBD.Tests
     public class StandIn : IDisposable
     {
         public readonly string Port = FreePort();
-        public readonly List<string> Lines = new List<string>();
+        readonly List<string> Lines = new List<string>();
         Process process;
         // tests/bin/<configuration>/net10.0/ -> stubs/KSoCnplaWCF/bin/<configuration>/net48/
         static readonly DirectoryInfo Output = new DirectoryInfo(AppContext.BaseDirectory);

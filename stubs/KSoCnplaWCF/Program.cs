@@ -17,7 +17,7 @@ namespace KSoCnplaWCF
     public class KSoCnplaWCF : IKSoCnplaWCF
     {
         static readonly Dictionary<string, object> Records = new Dictionary<string, object>();
-        static readonly Dictionary<string, object> Params = new Dictionary<string, object>();
+        static readonly Dictionary<string, object> ProviderParams = new Dictionary<string, object>();
         bool loggedIn;
 
         void Call(string operation, object input)
@@ -80,7 +80,7 @@ namespace KSoCnplaWCF
         {
             Call("AS_GetParams", ProviderName);
             object value;
-            lock (Params) Params.TryGetValue(ProviderName, out value);
+            lock (ProviderParams) ProviderParams.TryGetValue(ProviderName, out value);
             return value;
         }
 
@@ -93,7 +93,7 @@ namespace KSoCnplaWCF
         public void AS_Execute(string ProviderName, string CommandText, ref object Params, ref object OwnerData)
         {
             Call("AS_Execute", new object[] { ProviderName, CommandText });
-            lock (KSoCnplaWCF.Params) KSoCnplaWCF.Params[ProviderName] = Params;
+            lock (ProviderParams) ProviderParams[ProviderName] = Params;
         }
 
         public int Generic(object[] pDataIN, out object[] pDataOUT)
