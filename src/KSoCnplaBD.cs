@@ -9,7 +9,7 @@ namespace KSoCnplaBD
     [ComVisible(true), Guid("2C2C27DB-1F80-4BA4-AFA5-F2F41CA3B60D")]
     public interface IAppServerFacade
     {
-        void Set_Appserver(string valueA, string valueB);
+        void Set_Appserver(string server, string port);
         int ProgramLogin(object p_data_in, out object p_data_out, out string p_txtError);
         int Generic(object pDataIN, out object pDataOUT);
         System.DateTime BuscarFechaServidor();
@@ -29,14 +29,14 @@ namespace KSoCnplaBD
         private object g_data_in;
         private object g_data_out;
         private string g_Txterror;
-        private string g_valueA = "";
-        private string g_valueB = "";
+        private string g_server = "";
+        private string g_port = "";
 
         public KSoCnpla() { }
 
         private void InicializaServer()
         {
-            Set_Appserver(g_valueA, g_valueB);
+            Set_Appserver(g_server, g_port);
             if (ProgramLogin(g_data_in, out g_data_out, out g_Txterror) == 1)
             {
                 throw new COMException(g_Txterror);
@@ -260,11 +260,11 @@ namespace KSoCnplaBD
         #endregion
 
         #region Set_Appserver
-        public void Set_Appserver(string valueA, string valueB)
+        public void Set_Appserver(string server, string port)
         {
-            g_valueA = valueA;
-            g_valueB = valueB;
-            com = new ServiceWrapper<IKSoCnplaWCF>(valueA, valueB).Channel;
+            g_server = server;
+            g_port = port;
+            com = new ServiceWrapper<IKSoCnplaWCF>(server, port).Channel;
         }
         #endregion
 
