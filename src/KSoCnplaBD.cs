@@ -48,10 +48,10 @@ namespace KSoCnplaBD
         {
             try
             {
-                object pDataIN = com.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData);
+                object pDataOUT = com.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData);
 
-                if (pDataIN == null) return System.DBNull.Value;
-                else return pDataIN;
+                if (pDataOUT == null) return System.DBNull.Value;
+                else return pDataOUT;
             }
             catch (FaultException ex)
             {
@@ -60,17 +60,17 @@ namespace KSoCnplaBD
             catch (CommunicationException ex)
             {
                 InicializaServer();
-                object pDataIN = com.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData);
-                if (pDataIN == null) return System.DBNull.Value;
-                else return pDataIN;
+                object pDataOUT = com.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData);
+                if (pDataOUT == null) return System.DBNull.Value;
+                else return pDataOUT;
             }
             catch (System.TimeoutException ex)
             {
                 InicializaServer();
-                object pDataIN = com.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData);
+                object pDataOUT = com.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData);
 
-                if (pDataIN == null) return System.DBNull.Value;
-                else return pDataIN;
+                if (pDataOUT == null) return System.DBNull.Value;
+                else return pDataOUT;
             }
             catch (Exception ex)
             {
