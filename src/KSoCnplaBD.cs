@@ -298,7 +298,7 @@ namespace KSoCnplaBD
                 object[] arrDataResponse;
 
                 int Response = com.ProgramLogin(arrData, out arrDataResponse, out p_txtError);
-                p_data_out = (object)arrDataResponse;
+                p_data_out = arrDataResponse;
                 
                 return Response;
             }
@@ -340,7 +340,7 @@ namespace KSoCnplaBD
             {
                 object[] arrDataResponse;
                 int Response = com.Generic(arrData, out arrDataResponse);
-                pDataOUT = (object)arrDataResponse;
+                pDataOUT = arrDataResponse;
                 return Response;
             }
             catch (FaultException ex)
@@ -417,7 +417,7 @@ namespace KSoCnplaBD
                 object[] arrPrograma = (object[])pArrPrograma;
                 object[] arrDataResponse;
                 com.BuscarPathProgramaArreglo(arrPrograma, pStParams, pStTipUsua, pStCodUsua, out arrDataResponse);
-                pDataOUT = (object)arrDataResponse;
+                pDataOUT = arrDataResponse;
             }
             catch (FaultException ex)
             {
@@ -494,7 +494,7 @@ namespace KSoCnplaBD
                 object[] arrData = (object[])pDataIN;
                 object[] arrDataResponse;
                 int Response = com.EjecutarSQL(arrData, out arrDataResponse, out pStError);
-                pDataOUT = (object)arrDataResponse;
+                pDataOUT = arrDataResponse;
                 return Response;
 
             }
@@ -508,7 +508,7 @@ namespace KSoCnplaBD
                 object[] arrData2 = (object[])pDataIN;
                 object[] arrDataResponse2;
                 int Response2 = com.EjecutarSQL(arrData2, out arrDataResponse2, out pStError);
-                pDataOUT = (object)arrDataResponse2;
+                pDataOUT = arrDataResponse2;
                 return Response2;
             }
             catch (TimeoutException )
@@ -517,7 +517,7 @@ namespace KSoCnplaBD
                 object[] arrData2 = (object[])pDataIN;
                 object[] arrDataResponse2;
                 int Response2 = com.EjecutarSQL(arrData2, out arrDataResponse2, out pStError);
-                pDataOUT = (object)arrDataResponse2;
+                pDataOUT = arrDataResponse2;
                 return Response2;
             }
             catch (Exception ex)
