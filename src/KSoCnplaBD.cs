@@ -441,8 +441,7 @@ namespace KSoCnplaBD
             try
             {
                 object[] arrData = (object[])pDataIN;
-                int Response = com.GenerarRMT(arrData);
-                return Response;
+                return com.GenerarRMT(arrData);
             }
             catch (FaultException ex)
             {
