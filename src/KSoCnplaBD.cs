@@ -504,20 +504,20 @@ namespace KSoCnplaBD
             catch (CommunicationException )
             {
                 InicializaServer();
-                object[] arrData2 = (object[])pDataIN;
-                object[] arrDataResponse2;
-                int Response2 = com.EjecutarSQL(arrData2, out arrDataResponse2, out pStError);
-                pDataOUT = arrDataResponse2;
-                return Response2;
+                object[] arrData = (object[])pDataIN;
+                object[] arrDataResponse;
+                int Response = com.EjecutarSQL(arrData, out arrDataResponse, out pStError);
+                pDataOUT = arrDataResponse;
+                return Response;
             }
             catch (TimeoutException )
             {
                 InicializaServer();
-                object[] arrData2 = (object[])pDataIN;
-                object[] arrDataResponse2;
-                int Response2 = com.EjecutarSQL(arrData2, out arrDataResponse2, out pStError);
-                pDataOUT = arrDataResponse2;
-                return Response2;
+                object[] arrData = (object[])pDataIN;
+                object[] arrDataResponse;
+                int Response = com.EjecutarSQL(arrData, out arrDataResponse, out pStError);
+                pDataOUT = arrDataResponse;
+                return Response;
             }
             catch (Exception ex)
             {
