@@ -57,14 +57,14 @@ namespace KSoCnplaBD
             {
                 throw new System.Runtime.InteropServices.COMException(ex.Message);
             }
-            catch (CommunicationException ex)
+            catch (CommunicationException)
             {
                 InicializaServer();
                 object pDataOUT = com.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData);
                 if (pDataOUT == null) return System.DBNull.Value;
                 else return pDataOUT;
             }
-            catch (System.TimeoutException ex)
+            catch (System.TimeoutException)
             {
                 InicializaServer();
                 object pDataOUT = com.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData);
@@ -104,14 +104,14 @@ namespace KSoCnplaBD
             {
                 throw new System.Runtime.InteropServices.COMException(ex.Message);
             }
-            catch (CommunicationException ex)
+            catch (CommunicationException)
             {
                 InicializaServer();
                 object pDataOUT = com.AS_GetRecords(ProviderName, Count, out RecsOut, Options, CommandText, ref arrParams, ref OwnerData);
                 Params = "";
                 return pDataOUT;
             }
-            catch (System.TimeoutException ex)
+            catch (System.TimeoutException)
             {
                 InicializaServer();
                 object pDataOUT = com.AS_GetRecords(ProviderName, Count, out RecsOut, Options, CommandText, ref arrParams, ref OwnerData);
@@ -146,7 +146,7 @@ namespace KSoCnplaBD
             {
                 throw new System.Runtime.InteropServices.COMException(ex.Message);
             }
-            catch (CommunicationException ex)
+            catch (CommunicationException)
             {
                 InicializaServer();
                 return com.AS_DataRequest(ProviderName, arrData);
@@ -172,7 +172,7 @@ namespace KSoCnplaBD
             {
                 throw new System.Runtime.InteropServices.COMException(ex.Message);
             }
-            catch (CommunicationException ex)
+            catch (CommunicationException)
             {
                 InicializaServer();
                 return com.AS_GetProviderNames();
@@ -196,7 +196,7 @@ namespace KSoCnplaBD
             {
                 throw new System.Runtime.InteropServices.COMException(ex.Message);
             }
-            catch (CommunicationException ex)
+            catch (CommunicationException)
             {
                 InicializaServer();
                 return com.AS_GetParams(ProviderName, ref OwnerData);
@@ -220,7 +220,7 @@ namespace KSoCnplaBD
             {
                 throw new System.Runtime.InteropServices.COMException(ex.Message);
             }
-            catch (CommunicationException ex)
+            catch (CommunicationException)
             {
                 InicializaServer();
                 return com.AS_RowRequest(ProviderName, Row, RequestType, ref OwnerData);
